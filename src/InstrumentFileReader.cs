@@ -70,7 +70,6 @@ namespace N67xxReadFileExample
                     // The buffer is sized from GetSize before reading, so the copy loops assume
                     // the blocks never add up to more than this length.
                     byte[] buffer = new byte[length];
-                    int totalLength = 0;
                     byte[] temp = new byte[1];
                     // ReadFirst sizes temp to the block it returns, so the one-byte initial array
                     // is only a placeholder for the ref parameter.
@@ -80,7 +79,6 @@ namespace N67xxReadFileExample
                         buffer[ret] = temp[k];
                         ret++;
                     }
-                    totalLength = length;
                     do
                     {
                         length = agDrvr.Files.ReadNext(ref temp, blockSize);
@@ -91,7 +89,6 @@ namespace N67xxReadFileExample
                                 buffer[ret] = temp[k];
                                 ret++;
                             }
-                            totalLength += length;
                         }
                     } while (length == blockSize);
 
