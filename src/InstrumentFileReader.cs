@@ -115,7 +115,7 @@ namespace N67xxReadFileExample
             }
             finally
             {
-                if ((agDrvr != null))
+                if (agDrvr != null)
                 {
                     // Close is called only after a successful Initialize, so an exception from the
                     // driver constructor or Initialize does not trigger a second failure here.
