@@ -124,7 +124,7 @@ namespace N67xxReadFileExample
                         /****************************************************************
                          *                          Close Driver                        *
                          *             After any initialize or open call                *
-                         *     you must have have a call to close the driver later.     *
+                         *        you must have a call to close the driver later.       *
                          ****************************************************************/
                         agDrvr.Close();
                     }
